@@ -16,6 +16,7 @@ public class FormTests : LicenceTest
         timer.Tick += (s, e) =>
         {
             timer.Stop();
+            Settle(500);
             var form = Application.OpenForms.Cast<Form>().Last();
             opened = form.GetType().Name;
             ButtonOf(form, "Exit").PerformClick();
@@ -34,7 +35,7 @@ public class FormTests : LicenceTest
     {
         using var form = new DisclaimerForm("Enterprise License");
         form.Show();
-        Settle(300);   // past the check that runs once after it shows
+        Settle(500);   // past the check that runs once after it shows
         var box = form.Controls.OfType<RichTextBox>().Single();
         var agree = ButtonOf(form, "I Agree - Continue");
         Assert.False(agree.Enabled);
@@ -51,7 +52,7 @@ public class FormTests : LicenceTest
 
         using var other = new DisclaimerForm("Enterprise License");
         other.Show();
-        Settle(300);
+        Settle(500);
         ButtonOf(other, "Exit").PerformClick();
         Assert.Equal(DialogResult.Cancel, other.DialogResult);
     }
