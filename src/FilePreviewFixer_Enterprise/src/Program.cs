@@ -11,10 +11,10 @@ internal static class Program
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
 
-        string header = "Enterprise License" + (LicenseData.IsActivated ? " - " + LicenseData.Company : "");
+        bool wasActivated = LicenseData.IsActivated;
+        string header = "Enterprise License" + (wasActivated ? " - " + LicenseData.Company : "");
         if (Show(new DisclaimerForm(header)) != DialogResult.OK) return;
 
-        bool wasActivated = LicenseData.IsActivated;
         if (Show(new RegistrationForm()) != DialogResult.OK) return;
         if (!wasActivated) RegistrationForm.ShowLicenceLocationNotice();
     }
