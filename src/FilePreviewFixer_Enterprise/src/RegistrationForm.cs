@@ -18,7 +18,7 @@ public class RegistrationForm : Form
     private TextBox _txtCompany = null!;
     private TextBox _txtContact = null!;
     private TextBox _txtEmail = null!;
-    private NumericUpDown? _numCount = null!;   // Enterprise only
+    private NumericUpDown _numCount = null!;   // Enterprise only
     private Label _errLabel = null!;
 
     public RegistrationForm()
@@ -227,7 +227,7 @@ public class RegistrationForm : Form
         var company = _txtCompany.Text.Trim();
         var contact = _txtContact.Text.Trim();
         var email = _txtEmail.Text.Trim();
-        var count = (int)_numCount!.Value;
+        var count = (int)_numCount.Value;
 
         if (string.IsNullOrEmpty(company))
         {
